@@ -56,12 +56,19 @@ namespace Cyvinix.PPC.HttpLocalAPI
             this.listenThreadHandle.Start();
         }
 
+        private const string LogSource = "Cyvinix.PPC.HttpLocalAPI";
+
         void CreateLog()
         {
+            if (!EventLog.SourceExists(LogSource))
+            {
+                EventLog.CreateEventSource(LogSource, "Application");
+            }
         }
 
         void WriteEntry(string message, EventLogEntryType type = EventLogEntryType.Information)
         {
+            EventLog.WriteEntry(LogSource, message, type);
         }
 
         public void Dispose()
