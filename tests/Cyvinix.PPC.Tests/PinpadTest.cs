@@ -11,7 +11,8 @@ using Xunit;
 namespace Cyvinix.PPC.Tests
 {
     /// <summary>
-    /// Each test starts with no PPC_STUB_ settings but the port, COM3, which is open and held.
+    /// Each test starts with no PPC_STUB_ settings but the port, COM3, which is open and held, and
+    /// with the pinpad reset.
     /// </summary>
     public abstract class PinpadTest
     {
@@ -27,6 +28,7 @@ namespace Cyvinix.PPC.Tests
             }
             Set("PPC_STUB_PORT", Port);
             Assert.Equal(0, Result(Call("PPC_OpenSerial", new { pbPort = Port })));
+            Assert.Equal(0, Result(Call("PPC_PowerReset")));
         }
 
         protected static void Set(string name, string value) => Environment.SetEnvironmentVariable(name, value);

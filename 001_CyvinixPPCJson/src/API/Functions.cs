@@ -190,7 +190,12 @@ namespace Cyvinix.PPC.Json.API
         public string LCDBacklight(int bOnOff) => Result(PPC_LCDBacklight(bOnOff));
 
         [DllImport("PPC")] static extern int PPC_IMG_Display(int usXStart, int usYStart, int usImageWidth, byte[] pabImage, int usImageSize);
-        public string IMG_Display(int usXStart, int usYStart, int usImageWidth, byte[] pabImage, int usImageSize) => Result(PPC_IMG_Display(usXStart, usYStart, usImageWidth, pabImage, usImageSize));
+        /// <summary>
+        /// The library reads usImageSize bytes from the image, so a size other than the image's
+        /// length is refused as an invalid parameter (3) before it is called.
+        /// </summary>
+        public string IMG_Display(int usXStart, int usYStart, int usImageWidth, byte[] pabImage, int usImageSize) =>
+            (pabImage?.Length ?? 0) != usImageSize ? Result(3) : Result(PPC_IMG_Display(usXStart, usYStart, usImageWidth, pabImage, usImageSize));
 
         [DllImport("PPC")] static extern int PPC_SetLED(int bOnOff);
         public string SetLED(int bOnOff) => Result(PPC_SetLED(bOnOff));
