@@ -18,7 +18,7 @@ enum { OK, NOT_OPEN, NO_PINPAD, INVALID, TIMEOUT, SEQUENCE, KEY_ERROR };
 
 static int port_open, port_held;
 
-/* What the pinpad was told, read by SYS_StatusGet; PowerReset clears it. */
+/* What the pinpad was told and is doing; PowerReset clears it. */
 static struct
 {
     int mode, backlight, led, locked, owner;
@@ -26,6 +26,12 @@ static struct
     int mag_armed, msc_armed;
     struct { char source, type; char value[256]; } bt[16];
     int bt_count;
+    char aids[TEXT], timestamp[64];
+    int emv_step, nb_started, password_started;
+    char nb_amount[13];
+    int mf_ready, mf_open[16];
+    unsigned char mf_block[64][16], mf_key[16][2][6];
+    int mf_flags[16];
 } state;
 
 /* A setting of the environment, NULL when unset or empty. */
@@ -55,6 +61,29 @@ static int show(const char *function, const char *format, ...)
 }
 
 #define TEXT_OF(s) ((s) ? (s) : "")
+
+/* Hex text to bytes: the byte count, or -1 when it is not hex or longer than max bytes. */
+static int unhex(const char *hex, unsigned char *out, int max)
+{
+    int length = hex ? (int)strlen(hex) : 0;
+    unsigned int byte;
+    if (length % 2 || length / 2 > max) return -1;
+    for (int i = 0; i < length / 2; i++)
+    {
+        if (!strchr("0123456789abcdefABCDEF", hex[2 * i]) || !strchr("0123456789abcdefABCDEF", hex[2 * i + 1])
+            || sscanf(hex + 2 * i, "%2x", &byte) != 1) return -1;
+        out[i] = (unsigned char)byte;
+    }
+    return length / 2;
+}
+
+/* Bytes to upper case hex text. */
+static char *tohex(const unsigned char *bytes, int length, char *out)
+{
+    for (int i = 0; i < length; i++) sprintf(out + 2 * i, "%02X", bytes[i]);
+    out[2 * length] = 0;
+    return out;
+}
 
 static int is_pinpad(const char *port)
 {
@@ -446,4 +475,386 @@ int PPC_BT_PairListManagement(char cTypeInfo, char *sPairList)
         at += snprintf(sPairList + at, TEXT - at, "%s%s", i ? ";" : "", state.bt[i].value);
     }
     return OK;
+}
+
+/* The card presented, or NULL: PAN and expiry come from track 2, PAN=YYMM... */
+static const char *card(void)
+{
+    return setting("PPC_STUB_TRACK2");
+}
+
+/* Appends tag, length and value (hex) to a BER-TLV list. */
+static void tlv(char *out, const char *tag, const char *value)
+{
+    size_t at = strlen(out);
+    snprintf(out + at, TEXT - at, "%s%02X%s", tag, (unsigned)(strlen(value) / 2), value);
+}
+
+/* The value the card holds for tag 5A, 57 or 5F24, in hex; NULL for any other tag. */
+static const char *card_tag(const char *tag, char *value)
+{
+    const char *track2 = card(), *separator = strchr(track2, '=');
+    size_t pan = separator ? (size_t)(separator - track2) : strlen(track2);
+    if (strcmp(tag, "5F24") == 0)
+    {
+        int year = separator ? atoi((char[3]){ separator[1], separator[2], 0 }) : 0;
+        int month = separator ? atoi((char[3]){ separator[3], separator[4], 0 }) : 0;
+        int last = month == 2 ? (year % 4 ? 28 : 29) : month == 4 || month == 6 || month == 9 || month == 11 ? 30 : 31;
+        if (!separator || strlen(separator) < 5 || month < 1 || month > 12) return NULL;
+        sprintf(value, "%.4s%02d", separator + 1, last);
+        return value;
+    }
+    if (strcmp(tag, "5A") && strcmp(tag, "57")) return NULL;
+    snprintf(value, 80, "%.*s", (int)(strcmp(tag, "5A") ? strlen(track2) : pan), track2);
+    for (char *c = value; *c; c++) if (*c == '=') *c = 'D';
+    if (strlen(value) % 2) strcat(value, "F");
+    return value;
+}
+
+/* BER-TLV of each tag in tags (hex, one after another) that the card holds. */
+static int card_tags(const char *tags, char *out)
+{
+    unsigned char bytes[256];
+    char tag[16], value[128];
+    int length = unhex(tags, bytes, sizeof bytes);
+    if (length < 0) return INVALID;
+    for (int i = 0; i < length;)
+    {
+        int start = i++;
+        if ((bytes[start] & 0x1F) == 0x1F) while (i < length && bytes[i++] & 0x80) {}
+        if (i - start > 4) return INVALID;
+        if (card_tag(tohex(bytes + start, i - start, tag), value)) tlv(out, tag, value);
+    }
+    return OK;
+}
+
+int PPC_CheckSMC(int bReader)
+{
+    (void)bReader;
+    NEED_PORT();
+    return card() ? OK : TIMEOUT;
+}
+
+int PPC_InitSMC(int bReader) { return PPC_CheckSMC(bReader); }
+
+int PPC_ResetSMC(int bReader, char *sATR)
+{
+    int result = PPC_CheckSMC(bReader);
+    if (result == OK) put(sATR, "3B6800000073C84013009000");
+    return result;
+}
+
+/* Answers 9000 to SELECT (00A4...) and 6D00 to any other APDU. */
+int PPC_SendSMCDataCmd(int bReader, const char *sCmd, char *sResponse)
+{
+    unsigned char apdu[261];
+    int result = PPC_CheckSMC(bReader);
+    if (result != OK) return result;
+    if (unhex(sCmd, apdu, sizeof apdu) < 4) return INVALID;
+    put(sResponse, apdu[0] == 0x00 && apdu[1] == 0xA4 ? "9000" : "6D00");
+    return OK;
+}
+
+int PPC_SMC_ReadTracks(int bReader, const char *sMsgInsert, const char *sMsgProcessing, char *sTrack1, char *sTrack2)
+{
+    (void)bReader;
+    NEED_PORT();
+    show("SMC_ReadTracks", "%s / %s", TEXT_OF(sMsgInsert), TEXT_OF(sMsgProcessing));
+    return read_tracks(sTrack1, sTrack2, NULL);
+}
+
+int PPC_SMC_EMV_TagsGet(int bReader, const char *szTags, const char *szAID, char *szTagsData)
+{
+    int result = PPC_CheckSMC(bReader);
+    (void)szAID;
+    return result == OK ? card_tags(szTags, szTagsData) : result;
+}
+
+int PPC_SMC_EMV_AIDGet(int bReader, char *szAIDList)
+{
+    (void)bReader;
+    NEED_PORT();
+    put(szAIDList, state.aids);
+    return OK;
+}
+
+/* Keeps the AIDs (hex, separated by ';', spaces or new lines) and the time stamp of the tables. */
+static int load_tables(const char *timestamp, const char *aids)
+{
+    char copy[TEXT];
+    unsigned char aid[16];
+    put(copy, aids);
+    state.aids[0] = 0;
+    for (char *next = strtok(copy, "; \t\r\n"); next; next = strtok(NULL, "; \t\r\n"))
+    {
+        if (unhex(next, aid, sizeof aid) < 5) return state.aids[0] = 0, INVALID;
+        snprintf(state.aids + strlen(state.aids), TEXT - strlen(state.aids), "%s%s", state.aids[0] ? ";" : "", next);
+    }
+    snprintf(state.timestamp, sizeof state.timestamp, "%s", TEXT_OF(timestamp));
+    return state.aids[0] ? OK : INVALID;
+}
+
+/* The file holds the time stamp, then the AIDs. */
+int PPC_SetEMVTableFile(const char *sPath)
+{
+    char text[TEXT] = "", *aids;
+    FILE *file = sPath ? fopen(sPath, "r") : NULL;
+    NEED_PORT();
+    if (!file) return INVALID;
+    text[fread(text, 1, sizeof text - 1, file)] = 0;
+    fclose(file);
+    aids = text + strcspn(text, "; \t\r\n");
+    if (*aids) *aids++ = 0;
+    return load_tables(text, aids);
+}
+
+int PPC_EMVTableLoad_Buffer(const char *sNetwork, const char *sTimeStamp, const char *pabTableDataAID,
+    const char *pabTableDataPBK, const char *pabTableDataREV)
+{
+    (void)sNetwork, (void)pabTableDataPBK, (void)pabTableDataREV;
+    NEED_PORT();
+    return load_tables(sTimeStamp, pabTableDataAID);
+}
+
+int PPC_EMVTimeStampConfig(int eAction, const char *szTimeStampValue, char *szTimeStamp)
+{
+    NEED_PORT();
+    if (eAction == 1 && szTimeStampValue) snprintf(state.timestamp, sizeof state.timestamp, "%s", szTimeStampValue);
+    else if (eAction != 0) return INVALID;
+    put(szTimeStamp, state.timestamp);
+    return OK;
+}
+
+int PPC_EMV_ModuleInfoGet(unsigned char eNetwork, char *sModuleInfo)
+{
+    int count = 0;
+    (void)eNetwork;
+    NEED_PORT();
+    for (const char *c = state.aids; *c; c++) count += *c == ';';
+    snprintf(sModuleInfo, TEXT, "timestamp=%s;aids=%d", state.timestamp, state.aids[0] ? count + 1 : 0);
+    return OK;
+}
+
+/* An amount of up to 12 digits, as the 12 digits of tags 9F02 and 9F03. */
+static int amount(const char *text, char *out)
+{
+    size_t length = strlen(TEXT_OF(text));
+    if (length > 12 || strspn(TEXT_OF(text), "0123456789") != length) return INVALID;
+    sprintf(out, "%012lld", atoll(TEXT_OF(text)));
+    return OK;
+}
+
+/* Reads the card for a sale of that amount: TLV 5A, 57, 5F24 and 9F02. */
+static int emv_card(const char *sale, char *sOutput)
+{
+    if (!state.aids[0]) return SEQUENCE;
+    if (!card()) return TIMEOUT;
+    card_tags("5A575F24", sOutput);
+    tlv(sOutput, "9F02", sale);
+    state.emv_step = 1;
+    return OK;
+}
+
+int PPC_GetEMVCard(int bTimeout, int bNetwork, int bAppType, const char *sIniAmount, const char *sDate,
+    const char *sHour, const char *sTimeStamp, char *sOutput)
+{
+    char sale[13];
+    (void)bTimeout, (void)bNetwork, (void)bAppType, (void)sDate, (void)sHour, (void)sTimeStamp;
+    NEED_PORT();
+    return amount(sIniAmount, sale) ? INVALID : emv_card(sale, sOutput);
+}
+
+int PPC_StartGetEMVCard_NB(int bTimeout, int bNetworkType, int bAppType, const char *sIniAmount, const char *sDate,
+    const char *sHour, const char *sTimeStamp)
+{
+    (void)bTimeout, (void)bNetworkType, (void)bAppType, (void)sDate, (void)sHour, (void)sTimeStamp;
+    NEED_PORT();
+    if (amount(sIniAmount, state.nb_amount)) return INVALID;
+    state.nb_started = 1;
+    return OK;
+}
+
+int PPC_RestartGetEMVCard_NB(int bTimeout, int bNetworkType, int bAppType, const char *sIniAmount, const char *sDate,
+    const char *sHour, const char *sTimeStamp)
+{
+    return PPC_StartGetEMVCard_NB(bTimeout, bNetworkType, bAppType, sIniAmount, sDate, sHour, sTimeStamp);
+}
+
+int PPC_GetEMVCard_NB(char *sOutput)
+{
+    NEED_PORT();
+    return state.nb_started ? emv_card(state.nb_amount, sOutput) : SEQUENCE;
+}
+
+/* After the card is read: the final and cash back amounts, and 9F27 80 (go online). */
+int PPC_CheckEMVCard(int bTimeout, const char *sFinalAmount, const char *sCashBackAmount, int bExceptList,
+    int bAlwaysOnline, int bPINReq, int bEncMode, int bIndex, const char *sEncWK, int bEMVRisk,
+    const char *sFloorLimit, int bTargetPerc, const char *sThresValue, int bMaxTargetPerc,
+    const char *sAcquirerParam, const char *sInTags, const char *sOptTags, char *sOutput)
+{
+    char final[13], cashback[13];
+    (void)bTimeout, (void)bExceptList, (void)bAlwaysOnline, (void)bPINReq, (void)bEncMode, (void)bIndex, (void)sEncWK;
+    (void)bEMVRisk, (void)sFloorLimit, (void)bTargetPerc, (void)sThresValue, (void)bMaxTargetPerc;
+    (void)sAcquirerParam, (void)sInTags, (void)sOptTags;
+    NEED_PORT();
+    if (state.emv_step != 1) return SEQUENCE;
+    if (amount(sFinalAmount, final) || amount(sCashBackAmount, cashback)) return INVALID;
+    tlv(sOutput, "9F02", final);
+    tlv(sOutput, "9F03", cashback);
+    tlv(sOutput, "9F27", "80");
+    state.emv_step = 2;
+    return OK;
+}
+
+/* After the check: 9F27 40 (approved) when the host answered and approved, else 00 (declined). */
+int PPC_FinishEMVCard(int bHostComm, int bGradeIssuer, int bAuthRespCode, const char *sRecvData,
+    const char *sInTags, char *sOutput)
+{
+    (void)bGradeIssuer, (void)sRecvData, (void)sInTags;
+    NEED_PORT();
+    if (state.emv_step != 2) return SEQUENCE;
+    tlv(sOutput, "9F27", bHostComm == 0 && bAuthRespCode == 0 ? "40" : "00");
+    state.emv_step = 0;
+    return OK;
+}
+
+int PPC_CancelEMVTask(void)
+{
+    NEED_PORT();
+    state.emv_step = state.nb_started = 0;
+    return OK;
+}
+
+int PPC_RemoveCard(int bTimeout, const char *sMessage)
+{
+    (void)bTimeout;
+    NEED_PORT();
+    state.emv_step = state.nb_started = 0;
+    return show("RemoveCard", "%s", sMessage ? sMessage : "please remove the card");
+}
+
+int PPC_ChangeEMVCardPasswordStart(const char *sAppAID, const char *sTagList, char *sOutput)
+{
+    int result;
+    (void)sAppAID;
+    NEED_PORT();
+    if (!card()) return TIMEOUT;
+    if ((result = card_tags(sTagList, sOutput)) == OK) state.password_started = 1;
+    return result;
+}
+
+int PPC_ChangeEMVCardPasswordFinish(int uiFlags, const char *sNewEncPIN, const char *sUnblockMAC, char *sOutput)
+{
+    (void)uiFlags, (void)sUnblockMAC;
+    NEED_PORT();
+    if (!state.password_started) return SEQUENCE;
+    if (!sNewEncPIN || !*sNewEncPIN) return INVALID;
+    put(sOutput, "9000");
+    state.password_started = 0;
+    return OK;
+}
+
+int PPC_ChangeEMVCardPasswordStop(void)
+{
+    NEED_PORT();
+    if (!state.password_started) return SEQUENCE;
+    state.password_started = 0;
+    return OK;
+}
+
+/* The Mifare 1K card: 16 sectors of 4 blocks, keys A and B FFFFFFFFFFFF until changed. */
+static void mf_ready(void)
+{
+    if (!state.mf_ready) memset(state.mf_key, 0xFF, sizeof state.mf_key);
+    state.mf_ready = 1;
+}
+
+/* The sector of a block that MF_Authenticate opened; -1 when it is not open (or no block). */
+static int mf_open(int block)
+{
+    return block >= 0 && block < 64 && state.mf_open[block / 4] ? block / 4 : -1;
+}
+
+int PPC_MF_Activate(char *szSerialNumber)
+{
+    NEED_PORT();
+    if (!setting("PPC_STUB_MIFARE")) return TIMEOUT;
+    memset(state.mf_open, 0, sizeof state.mf_open);
+    put(szSerialNumber, setting("PPC_STUB_MIFARE"));
+    return OK;
+}
+
+int PPC_MF_Authenticate(int usBlockAddress, int cType, const char *szKey, const char *szSerialNumber)
+{
+    unsigned char key[6];
+    NEED_PORT();
+    mf_ready();
+    if (usBlockAddress < 0 || usBlockAddress > 63 || (cType != 0 && cType != 1)) return INVALID;
+    if (!setting("PPC_STUB_MIFARE")) return TIMEOUT;
+    state.mf_open[usBlockAddress / 4] = unhex(szKey, key, 6) == 6 && !memcmp(key, state.mf_key[usBlockAddress / 4][cType], 6)
+        && szSerialNumber && !strcasecmp(szSerialNumber, setting("PPC_STUB_MIFARE"));
+    return state.mf_open[usBlockAddress / 4] ? OK : KEY_ERROR;
+}
+
+int PPC_MF_DataRead(int usBlockAddress, int bBlockByte, int dwDataLen, char *szData)
+{
+    NEED_PORT();
+    if (mf_open(usBlockAddress) < 0) return KEY_ERROR;
+    if (bBlockByte < 0 || dwDataLen < 0 || bBlockByte + dwDataLen > 16) return INVALID;
+    tohex(state.mf_block[usBlockAddress] + bBlockByte, dwDataLen, szData);
+    return OK;
+}
+
+int PPC_MF_DataWrite(int usBlockAddress, int bBlockByte, int dwDataLen, const char *szData)
+{
+    unsigned char data[16];
+    NEED_PORT();
+    if (mf_open(usBlockAddress) < 0) return KEY_ERROR;
+    if (bBlockByte < 0 || dwDataLen < 0 || bBlockByte + dwDataLen > 16 || unhex(szData, data, 16) != dwDataLen) return INVALID;
+    memcpy(state.mf_block[usBlockAddress] + bBlockByte, data, dwDataLen);
+    return OK;
+}
+
+/* A value block keeps its value in its first 4 bytes, little endian. */
+int PPC_MF_ValueCommand(int usBlockOrigin, int usBlockDestination, const char *cOperation, int iValue)
+{
+    unsigned char *from, *to;
+    unsigned int value;
+    NEED_PORT();
+    if (mf_open(usBlockOrigin) < 0 || mf_open(usBlockDestination) < 0) return KEY_ERROR;
+    from = state.mf_block[usBlockOrigin], to = state.mf_block[usBlockDestination];
+    value = from[0] | from[1] << 8 | from[2] << 16 | (unsigned int)from[3] << 24;
+    if (!cOperation || strlen(cOperation) != 1 || !strchr("+-=", *cOperation)) return INVALID;
+    value += *cOperation == '+' ? (unsigned int)iValue : *cOperation == '-' ? -(unsigned int)iValue : 0;
+    for (int i = 0; i < 4; i++) to[i] = (unsigned char)(value >> 8 * i);
+    return OK;
+}
+
+int PPC_MF_BlockConfigGet(int usBlockAddress, char *szKeyA, char *szKeyB, int *bConfiFlags)
+{
+    NEED_PORT();
+    mf_ready();
+    if (usBlockAddress < 0 || usBlockAddress > 63) return INVALID;
+    tohex(state.mf_key[usBlockAddress / 4][0], 6, szKeyA);
+    tohex(state.mf_key[usBlockAddress / 4][1], 6, szKeyB);
+    *bConfiFlags = state.mf_flags[usBlockAddress / 4];
+    return OK;
+}
+
+int PPC_MF_KeyChange(int usBlockAddress, const char *szKeyA, const char *szKeyB)
+{
+    unsigned char keys[2][6];
+    int sector = mf_open(usBlockAddress);
+    NEED_PORT();
+    if (sector < 0) return KEY_ERROR;
+    if (unhex(szKeyA, keys[0], 6) != 6 || unhex(szKeyB, keys[1], 6) != 6) return INVALID;
+    memcpy(state.mf_key[sector], keys, sizeof keys);
+    return OK;
+}
+
+int PPC_MF_BlockConfigSet(int usBlockAddress, const char *szKeyA, const char *szKeyB, int bConfiFlags)
+{
+    int result = PPC_MF_KeyChange(usBlockAddress, szKeyA, szKeyB);
+    if (result == OK) state.mf_flags[usBlockAddress / 4] = bConfiFlags;
+    return result;
 }
