@@ -3,6 +3,7 @@
  * that the program and its tests run without the device. It is not the maker's code: it follows
  * shared/ppc-native.md. What the customer does at the pinpad (keys pressed, card presented) comes
  * from PPC_STUB_ settings in the environment, read at each call; the rest is kept in static state.
+ * Its keys, PIN blocks and encryption are real 2-key 3DES and DUKPT, through OpenSSL's libcrypto.
  */
 #include <stdarg.h>
 #include <stdio.h>
@@ -10,6 +11,9 @@
 #include <string.h>
 #include <time.h>
 #include <unistd.h>
+#define OPENSSL_SUPPRESS_DEPRECATED
+#include <openssl/des.h>
+#include <openssl/rand.h>
 
 enum { OK, NOT_OPEN, NO_PINPAD, INVALID, TIMEOUT, SEQUENCE, KEY_ERROR };
 
@@ -32,6 +36,8 @@ static struct
     int mf_ready, mf_open[16];
     unsigned char mf_block[64][16], mf_key[16][2][6];
     int mf_flags[16];
+    int pin_started, pin_min, pin_max, ksn_used, tracks_armed, owner_step;
+    unsigned char tracks_key[16];
 } state;
 
 /* A setting of the environment, NULL when unset or empty. */
@@ -857,4 +863,383 @@ int PPC_MF_BlockConfigSet(int usBlockAddress, const char *szKeyA, const char *sz
     int result = PPC_MF_KeyChange(usBlockAddress, szKeyA, szKeyB);
     if (result == OK) state.mf_flags[usBlockAddress / 4] = bConfiFlags;
     return result;
+}
+
+/* 2-key 3DES of length bytes (a multiple of 8), in ECB or in CBC from a zero IV; in may be out. */
+static void tdes(const unsigned char *key, const unsigned char *in, unsigned char *out, int length, int encrypt, int cbc)
+{
+    DES_key_schedule left, right;
+    DES_cblock chain = { 0 }, block, saved;
+    DES_set_key_unchecked((const_DES_cblock *)key, &left);
+    DES_set_key_unchecked((const_DES_cblock *)(key + 8), &right);
+    for (int i = 0; i < length; i += 8)
+    {
+        memcpy(block, in + i, 8);
+        memcpy(saved, block, 8);
+        for (int j = 0; j < 8 && cbc && encrypt; j++) block[j] ^= chain[j];
+        DES_ecb3_encrypt(&block, (DES_cblock *)(out + i), &left, &right, &left, encrypt ? DES_ENCRYPT : DES_DECRYPT);
+        for (int j = 0; j < 8 && cbc && !encrypt; j++) out[i + j] ^= chain[j];
+        memcpy(chain, encrypt ? out + i : saved, 8);
+    }
+}
+
+/* The working key: encrypted (32 hex) decrypted with the master key (32 hex). */
+static int working_key(const char *master, const char *encrypted, unsigned char *key)
+{
+    unsigned char master_key[16];
+    if (!master) return KEY_ERROR;
+    if (unhex(master, master_key, 16) != 16 || unhex(encrypted, key, 16) != 16) return INVALID;
+    tdes(master_key, key, key, 16, 0, 0);
+    return OK;
+}
+
+/* The PAN field of ISO 9564 format 0: the 12 rightmost digits without the check digit. */
+static int pan_field(const char *pan, unsigned char *field)
+{
+    char text[17] = "0000000000000000";
+    size_t length = strlen(TEXT_OF(pan)), take;
+    if (length < 2 || strspn(pan, "0123456789") != length) return INVALID;
+    take = length - 1 > 12 ? 12 : length - 1;
+    memcpy(text + 16 - take, pan + length - 1 - take, take);
+    unhex(text, field, 8);
+    return OK;
+}
+
+/* The clear ISO 9564 format 0 PIN block: PIN field XOR PAN field. */
+static int clear_block(const char *pin, const char *pan, unsigned char *block)
+{
+    char text[17];
+    unsigned char field[8];
+    size_t length = strlen(pin);
+    if (length < 4 || length > 12 || pan_field(pan, field)) return INVALID;
+    snprintf(text, sizeof text, "0%X%sFFFFFFFFFFFF", (unsigned)length, pin);
+    unhex(text, block, 8);
+    for (int i = 0; i < 8; i++) block[i] ^= field[i];
+    return OK;
+}
+
+/* The PIN of a clear format 0 block; INVALID when the block is not one. */
+static int read_pin(unsigned char *block, const char *pan, char *sPIN)
+{
+    char text[17];
+    unsigned char field[8];
+    int length;
+    if (pan_field(pan, field)) return INVALID;
+    for (int i = 0; i < 8; i++) block[i] ^= field[i];
+    tohex(block, 8, text);
+    length = text[1] <= '9' ? text[1] - '0' : text[1] - 'A' + 10;
+    if (text[0] != '0' || length < 4 || length > 12 || (int)strspn(text + 2, "0123456789") < length) return INVALID;
+    snprintf(sPIN, TEXT, "%.*s", length, text + 2);
+    return OK;
+}
+
+static const unsigned char key_variant[16] = { 0xC0, 0xC0, 0xC0, 0xC0, 0, 0, 0, 0, 0xC0, 0xC0, 0xC0, 0xC0, 0, 0, 0, 0 };
+
+/* ANSI X9.24 (2-key TDEA): the key of the next counter bit, from the key and the KSN register. */
+static void next_key(unsigned char *key, const unsigned char *reg)
+{
+    unsigned char result[16], varied[16], half[8];
+    DES_key_schedule schedule;
+    for (int left = 0; left < 2; left++)
+    {
+        for (int i = 0; i < 16; i++) varied[i] = key[i] ^ (left ? key_variant[i] : 0);
+        for (int i = 0; i < 8; i++) half[i] = reg[i] ^ varied[8 + i];
+        DES_set_key_unchecked((const_DES_cblock *)varied, &schedule);
+        DES_ecb_encrypt((const_DES_cblock *)half, (DES_cblock *)half, &schedule, DES_ENCRYPT);
+        for (int i = 0; i < 8; i++) result[(left ? 0 : 8) + i] = half[i] ^ varied[8 + i];
+    }
+    memcpy(key, result, 16);
+}
+
+/* The DUKPT PIN key of a KSN (10 bytes): the IPEK from the BDK, a key for each counter bit, the PIN variant. */
+static void dukpt_pin_key(const unsigned char *bdk, const unsigned char *ksn, unsigned char *key)
+{
+    unsigned char base[8], varied[16], reg[8];
+    unsigned long counter = (ksn[7] & 0x1Ful) << 16 | ksn[8] << 8 | ksn[9];
+    memcpy(base, ksn, 8);
+    base[7] &= 0xE0;
+    for (int half = 0; half < 2; half++)
+    {
+        for (int i = 0; i < 16; i++) varied[i] = bdk[i] ^ (half ? key_variant[i] : 0);
+        tdes(varied, base, key + 8 * half, 8, 1, 0);
+    }
+    memcpy(reg, ksn + 2, 8);
+    reg[5] &= 0xE0;
+    reg[6] = reg[7] = 0;
+    for (unsigned long bit = 0x100000; bit; bit >>= 1)
+    {
+        if (!(counter & bit)) continue;
+        reg[5] |= bit >> 16, reg[6] |= bit >> 8, reg[7] |= bit;
+        next_key(key, reg);
+    }
+    key[7] ^= 0xFF, key[15] ^= 0xFF;
+}
+
+/* The loaded BDK and the current KSN, the first one plus the blocks made; KEY_ERROR without them. */
+static int dukpt(unsigned char *bdk, unsigned char *ksn)
+{
+    unsigned long counter;
+    if (unhex(setting("PPC_STUB_BDK"), bdk, 16) != 16 || unhex(setting("PPC_STUB_KSN"), ksn, 10) != 10) return KEY_ERROR;
+    counter = ((ksn[7] & 0x1Ful) << 16 | ksn[8] << 8 | ksn[9]) + state.ksn_used;
+    ksn[7] = (ksn[7] & 0xE0) | (counter >> 16 & 0x1F), ksn[8] = counter >> 8, ksn[9] = counter;
+    return OK;
+}
+
+/* The keys loaded: the master keys (eType 0) by check value, the DUKPT key (1) by its current KSN; -1 both. */
+static void key_map(int eType, char *out)
+{
+    unsigned char master[16], check[8] = { 0 }, bdk[16], ksn[10];
+    char text[21];
+    if (eType != 1 && unhex(setting("PPC_STUB_MASTERKEY"), master, 16) == 16)
+    {
+        tdes(master, check, check, 8, 1, 0);
+        snprintf(out, TEXT, "master=%s", tohex(check, 3, text));
+    }
+    if (eType != 0 && dukpt(bdk, ksn) == OK)
+    {
+        snprintf(out + strlen(out), TEXT - strlen(out), "%sdukpt=%s", *out ? ";" : "", tohex(ksn, 10, text));
+    }
+}
+
+int PPC_GetKeyMap(char *sKeyMap)
+{
+    NEED_PORT();
+    key_map(-1, sKeyMap);
+    return OK;
+}
+
+int PPC_KeyMapGet(int eType, int ePurpose, char *sKeyMap)
+{
+    (void)ePurpose;
+    NEED_PORT();
+    if (eType != 0 && eType != 1) return INVALID;
+    key_map(eType, sKeyMap);
+    return OK;
+}
+
+int PPC_GetKeyKSN(int bType, int bIndex, char *sKSN)
+{
+    unsigned char bdk[16], ksn[10];
+    (void)bIndex;
+    NEED_PORT();
+    if (bType != 1) return INVALID;
+    if (dukpt(bdk, ksn)) return KEY_ERROR;
+    tohex(ksn, 10, sKSN);
+    return OK;
+}
+
+/* The PIN typed, as a format 0 block for the PAN: under the working key (bMode 0) or DUKPT (bMode 1). */
+static int pin_block(int bMode, const char *sEncWKey, const char *sPAN, int bPINMin, int bPINMax, char *sPINBlock, char *sKSN)
+{
+    const char *keys = setting("PPC_STUB_KEYS");
+    char pin[13];
+    unsigned char block[8], key[16], bdk[16], ksn[10];
+    int length, result;
+    if (!keys) return TIMEOUT;
+    length = (int)strspn(keys, "0123456789");
+    if (length < bPINMin || length > bPINMax || length > 12 || (bMode != 0 && bMode != 1)) return INVALID;
+    snprintf(pin, sizeof pin, "%.*s", length, keys);
+    if (clear_block(pin, sPAN, block)) return INVALID;
+    if ((result = bMode == 0 ? working_key(setting("PPC_STUB_MASTERKEY"), sEncWKey, key) : dukpt(bdk, ksn))) return result;
+    if (bMode == 1)
+    {
+        dukpt_pin_key(bdk, ksn, key);
+        tohex(ksn, 10, sKSN);
+        state.ksn_used++;
+    }
+    tdes(key, block, block, 8, 1, 0);
+    tohex(block, 8, sPINBlock);
+    return OK;
+}
+
+int PPC_StartPINBlock(int bPINMin, int bPINMax, int bClear, int bAutoEnd, int usTimeout, int bScreenStyle, int bPwdLine,
+    int bLine1, const char *sMsgLine1, int bLine2, const char *sMsgLine2, int bLine3, const char *sMsgLine3,
+    int bLine4, const char *sMsgLine4)
+{
+    (void)bClear, (void)bAutoEnd, (void)usTimeout, (void)bScreenStyle, (void)bPwdLine;
+    (void)bLine1, (void)bLine2, (void)bLine3, (void)bLine4;
+    NEED_PORT();
+    state.pin_started = 1, state.pin_min = bPINMin, state.pin_max = bPINMax;
+    return show("StartPINBlock", "%s / %s / %s / %s", TEXT_OF(sMsgLine1), TEXT_OF(sMsgLine2), TEXT_OF(sMsgLine3), TEXT_OF(sMsgLine4));
+}
+
+int PPC_GetPINBlock(int bMode, int bIndex, int bKeyOpt, const char *sEncWKey, int bFormat, int bPAD, int bCN,
+    const char *sPAN, int bTimeMsg, int bScreenStyle, int bLine1, const char *sMsgLine1, int bLine2,
+    const char *sMsgLine2, char *sPINBlock, char *sKSN)
+{
+    (void)bIndex, (void)bKeyOpt, (void)bFormat, (void)bPAD, (void)bCN, (void)bTimeMsg, (void)bScreenStyle, (void)bLine1, (void)bLine2;
+    NEED_PORT();
+    if (!state.pin_started) return SEQUENCE;
+    state.pin_started = 0;
+    show("GetPINBlock", "%s / %s", TEXT_OF(sMsgLine1), TEXT_OF(sMsgLine2));
+    return pin_block(bMode, sEncWKey, sPAN, state.pin_min, state.pin_max, sPINBlock, sKSN);
+}
+
+int PPC_ClearPINBlock(void)
+{
+    NEED_PORT();
+    state.pin_started = 0;
+    return OK;
+}
+
+int PPC_StopPINBlock(void)
+{
+    NEED_PORT();
+    if (!state.pin_started) return SEQUENCE;
+    state.pin_started = 0;
+    return OK;
+}
+
+int PPC_CapturePINBlock(int bPINMin, int bPINMax, int bClear, int bAutoEnd, int usTimeout, int bScreenStyle, int bPwdLine,
+    int bLine1, const char *sMsgLine1, int bLine2, const char *sMsgLine2, int bLine3, const char *sMsgLine3,
+    int bLine4, const char *sMsgLine4, int bMode, int bIndex, int bKeyOpt, const char *sEncWKey, int bFormat,
+    int bPAD, int bCN, const char *sPAN, int bTimeMsg, int bScreenStyleA, int bLine1A, const char *sMsgLine1A,
+    int bLine2A, const char *sMsgLine2A, char *sPINBlock, char *sKSN)
+{
+    int result = PPC_StartPINBlock(bPINMin, bPINMax, bClear, bAutoEnd, usTimeout, bScreenStyle, bPwdLine,
+        bLine1, sMsgLine1, bLine2, sMsgLine2, bLine3, sMsgLine3, bLine4, sMsgLine4);
+    return result ? result : PPC_GetPINBlock(bMode, bIndex, bKeyOpt, sEncWKey, bFormat, bPAD, bCN, sPAN, bTimeMsg,
+        bScreenStyleA, bLine1A, sMsgLine1A, bLine2A, sMsgLine2A, sPINBlock, sKSN);
+}
+
+int PPC_EMVGetPIN(int bMode, int bKeyIndex, const char *sEncWKey, const char *sPAN, int bPINMin, int bPINMax,
+    const char *sMsgLine1, const char *sMsgLine2, char *sPINBlock, char *sKSN)
+{
+    (void)bKeyIndex;
+    NEED_PORT();
+    show("EMVGetPIN", "%s / %s", TEXT_OF(sMsgLine1), TEXT_OF(sMsgLine2));
+    return pin_block(bMode, sEncWKey, sPAN, bPINMin, bPINMax, sPINBlock, sKSN);
+}
+
+/* Data (hex, dwDataLen bytes, a multiple of 8) under the working key, ECB (bEncMode 0) or CBC (1). */
+int PPC_EncryptData(int bKeyType, int bIndex, const char *sEncWKey, int bEncMode, unsigned int dwDataLen,
+    const char *sData, char *sEncData)
+{
+    unsigned char key[16], data[2040];
+    int length = unhex(sData, data, sizeof data), result;
+    (void)bIndex;
+    NEED_PORT();
+    if (bKeyType != 0 || (bEncMode != 0 && bEncMode != 1) || length <= 0 || length % 8 || (unsigned)length != dwDataLen) return INVALID;
+    if ((result = working_key(setting("PPC_STUB_MASTERKEY"), sEncWKey, key))) return result;
+    tdes(key, data, data, length, 1, bEncMode);
+    tohex(data, length, sEncData);
+    return OK;
+}
+
+int PPC_EMVEncryptBuffer(int bKeyType, int bIndex, const char *sEncWKey, const char *sData, char *sEncData)
+{
+    return PPC_EncryptData(bKeyType, bIndex, sEncWKey, 0, strlen(TEXT_OF(sData)) / 2, sData, sEncData);
+}
+
+int PPC_CARD_Tracks_Encrypted_Start(int usTimeout, int bCardOption, int bAlgorithm, int bMode, int bPAD, int bIndex,
+    int bKeyOpt, const char *sEncWKey)
+{
+    int result;
+    (void)usTimeout, (void)bCardOption, (void)bAlgorithm, (void)bMode, (void)bPAD, (void)bIndex, (void)bKeyOpt;
+    NEED_PORT();
+    if ((result = working_key(setting("PPC_STUB_MASTERKEY"), sEncWKey, state.tracks_key))) return result;
+    return armed_start(&state.tracks_armed);
+}
+
+/* A track's ASCII, zero padded to a multiple of 8 bytes, encrypted (ECB) with the key from Start. */
+static void encrypt_track(const char *track, char *out)
+{
+    unsigned char data[504] = { 0 };
+    int length = snprintf((char *)data, sizeof data, "%s", TEXT_OF(track));
+    length = (length < (int)sizeof data ? length + 7 : (int)sizeof data) / 8 * 8;
+    tdes(state.tracks_key, data, data, length, 1, 0);
+    tohex(data, length, out);
+}
+
+int PPC_CARD_Tracks_Encrypted_Get(char *sTrack1, char *sTrack2, char *sTrack3, char *sKSN)
+{
+    (void)sKSN;
+    NEED_PORT();
+    if (!state.tracks_armed) return SEQUENCE;
+    if (!card()) return TIMEOUT;
+    encrypt_track(setting("PPC_STUB_TRACK1"), sTrack1);
+    encrypt_track(setting("PPC_STUB_TRACK2"), sTrack2);
+    encrypt_track(setting("PPC_STUB_TRACK3"), sTrack3);
+    return OK;
+}
+
+int PPC_CARD_Tracks_Encrypted_Stop(void) { return armed_stop(&state.tracks_armed); }
+
+/* The byte length of hex text, -1 when it is not hex. */
+static int hex_length(const char *hex)
+{
+    unsigned char bytes[TEXT / 2];
+    return unhex(hex, bytes, sizeof bytes);
+}
+
+int PPC_OWNER_ModeEnable(int usIdx, int usModLen, const char *bpMod, int usExpLen, const char *bpExp)
+{
+    (void)usIdx;
+    NEED_PORT();
+    if (usModLen <= 0 || usExpLen <= 0 || hex_length(bpMod) != usModLen || hex_length(bpExp) != usExpLen) return INVALID;
+    state.owner_step = 1;
+    return OK;
+}
+
+int PPC_OWNER_ChallengeGet(char *sChallenge)
+{
+    unsigned char challenge[8];
+    NEED_PORT();
+    if (state.owner_step < 1 || RAND_bytes(challenge, sizeof challenge) != 1) return SEQUENCE;
+    tohex(challenge, sizeof challenge, sChallenge);
+    state.owner_step = 2;
+    return OK;
+}
+
+int PPC_OWNER_Activate(int usCertLen, const char *bpCert)
+{
+    NEED_PORT();
+    if (state.owner_step != 2) return SEQUENCE;
+    if (usCertLen <= 0 || hex_length(bpCert) != usCertLen) return INVALID;
+    state.owner = 1, state.owner_step = 0;
+    return OK;
+}
+
+/* Test decryption: undoes a PIN block made under the working key (bMode 0). */
+int PPC_Decrypt_PINBlock_ANSI0(const char *sPAN, const char *sPINBlock, const char *sEncWorkingKey, const char *sMasterKey, char *sPIN)
+{
+    unsigned char key[16], block[8];
+    int result = working_key(sMasterKey, sEncWorkingKey, key);
+    if (result) return result;
+    if (unhex(sPINBlock, block, 8) != 8) return INVALID;
+    tdes(key, block, block, 8, 0, 0);
+    return read_pin(block, sPAN, sPIN);
+}
+
+/* Test decryption: undoes a DUKPT PIN block (bMode 1) from its KSN and the BDK. */
+int PPC_Decrypt_PINBlock_DUKPT(const char *sPAN, const char *sPINBlock, int bKeyType, const char *sKSN, const char *sBDK, char *sPIN)
+{
+    unsigned char key[16], block[8], bdk[16], ksn[10];
+    if (bKeyType != 0 || unhex(sBDK, bdk, 16) != 16 || unhex(sKSN, ksn, 10) != 10 || unhex(sPINBlock, block, 8) != 8) return INVALID;
+    dukpt_pin_key(bdk, ksn, key);
+    tdes(key, block, block, 8, 0, 0);
+    return read_pin(block, sPAN, sPIN);
+}
+
+/* Test decryption: undoes CARD_Tracks_Encrypted, ECB (bMode 0) or CBC (1), and strips the padding. */
+int PPC_Decrypt_MSR_ANSI0(int bMode, const char *sEncWorkingKey, const char *sMasterKey, const char *sTrack1,
+    const char *sTrack2, const char *sTrack3, char *sTrack1Out, char *sTrack2Out, char *sTrack3Out)
+{
+    const char *tracks[] = { sTrack1, sTrack2, sTrack3 };
+    char *outs[] = { sTrack1Out, sTrack2Out, sTrack3Out };
+    unsigned char key[16], data[3][TEXT / 2 + 1];
+    int lengths[3], result = working_key(sMasterKey, sEncWorkingKey, key);
+    if (result) return result;
+    for (int i = 0; i < 3; i++)
+    {
+        lengths[i] = tracks[i] ? unhex(tracks[i], data[i], TEXT / 2 - 1) : 0;
+        if (lengths[i] < 0 || lengths[i] % 8 || (bMode != 0 && bMode != 1)) return INVALID;
+    }
+    for (int i = 0; i < 3; i++)
+    {
+        tdes(key, data[i], data[i], lengths[i], 0, bMode);
+        data[i][lengths[i]] = 0;
+        put(outs[i], (char *)data[i]);
+    }
+    return OK;
 }
