@@ -87,105 +87,113 @@ namespace Cyvinix.PPC.HttpLocalAPI
                 while(true)
                 {
                     var context = this.host.GetContext();
-                    WriteEntry("request received: " + context.Request.Url);
-                    WriteEntry("method: " + context.Request.HttpMethod);
-                    string jsonPCallbackParameter = context.Request.QueryString["callback"];
+                    try
+                    {
+                        WriteEntry("request received: " + context.Request.Url);
+                        WriteEntry("method: " + context.Request.HttpMethod);
+                        string jsonPCallbackParameter = context.Request.QueryString["callback"];
 
-                    if (context.Request.HttpMethod == "GET" && context.Request.Url.Segments.Length == 2)
-                    {
-                        context.Response.ContentType = "text/html";
-                        result = Properties.Resources.test_html.Replace("%%%LISTENING_PREFIX%%%", this.listeningPrefix);
-                    }
-                    else if(context.Request.HttpMethod == "GET" && context.Request.Url.Segments.Length == 3 && 
-                        context.Request.Url.Segments[2] == "help")
-                    {
-                        result = "";
-                        context.Response.ContentType = "text/plain";
-                        foreach(Interface.CallDescription call in this.ppcJson.JsonApiDescription)
+                        if (context.Request.HttpMethod == "GET" && context.Request.Url.Segments.Length == 2)
                         {
-                            result += call.Function + "\n";
-                            foreach(var param in call.Parameters)
-                            {
-                                result += "  " + param.Key + ": " + param.Value + "\n";
-                            }
-                            result += "\n";
+                            context.Response.ContentType = "text/html";
+                            result = Properties.Resources.test_html.Replace("%%%LISTENING_PREFIX%%%", this.listeningPrefix);
                         }
-                    }
-                    else if ((context.Request.HttpMethod == "GET" || context.Request.HttpMethod == "POST") && context.Request.Url.Segments.Length == 3)
-                    {
-                        context.Response.ContentType = "application/json";
-                        using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                        else if(context.Request.HttpMethod == "GET" && context.Request.Url.Segments.Length == 3 && 
+                            context.Request.Url.Segments[2] == "help")
                         {
-                            var parameters = reader.ReadToEnd();
-                            if(context.Request.HttpMethod == "GET" && context.Request.QueryString.Count > 1)
+                            result = "";
+                            context.Response.ContentType = "text/plain";
+                            foreach(Interface.CallDescription call in this.ppcJson.JsonApiDescription)
                             {
-                                parameters = context.Request.QueryString[1];
-                            }
-
-                            var function = context.Request.Url.Segments[2];
-                            var p = function.IndexOf('?');
-                            if (p > 0) function.Substring(0, p);
-
-                            if (!string.IsNullOrEmpty(this.currentComPort))
-                            {
-                                result = this.ppcJson.Call("PP_TookCandle", 
-                                    new JObject { { "pbPort", this.currentComPort } }.ToString());
-                                string dwResult = (string)JObject.Parse(result)["dwResult"];
-                                WriteEntry("Opening port ... " + result);
-                                if (dwResult != null && int.Parse(dwResult) == 0)
+                                result += call.Function + "\n";
+                                foreach(var param in call.Parameters)
                                 {
-                                    WriteEntry("Port opened");
+                                    result += "  " + param.Key + ": " + param.Value + "\n";
                                 }
+                                result += "\n";
                             }
-
-                            WriteEntry("Calling function -> " + function + " with " + parameters);
-                            result = this.ppcJson.Call(function, parameters);
-                            WriteEntry(function + ": " + result);
-
-                            if (function == "PPC_OpenSerial")
-                            {
-                                string dwResult = (string)JObject.Parse(result)["dwResult"];
-                                if (dwResult != null && int.Parse(dwResult) == 0)
-                                {
-                                    this.currentComPort = (string)JObject.Parse(parameters)["pbPort"];
-                                    WriteEntry("Port: " + this.currentComPort);
-                                }
-                            }
-                            else if(function == "PPC_CloseSerial")
-                            {
-                                string dwResult = (string)JObject.Parse(result)["dwResult"];
-                                if (dwResult != null && int.Parse(dwResult) == 0)
-                                {
-                                    this.currentComPort = null;
-                                    WriteEntry("Port: " + this.currentComPort);
-                                }
-                            }
-                            else
-                            {
-                                this.ppcJson.Call("PP_PutCandle", "");
-                                WriteEntry("PP_PutCandle: " + this.currentComPort);
-                            }
-
                         }
-                    }
-                    else
-                    {
-                        context.Response.ContentType = "application/json";
-                        result = "{\"error\": \"Invalid Request\"}";
-                    }
+                        else if ((context.Request.HttpMethod == "GET" || context.Request.HttpMethod == "POST") && context.Request.Url.Segments.Length == 3)
+                        {
+                            context.Response.ContentType = "application/json";
+                            using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                            {
+                                var parameters = reader.ReadToEnd();
+                                if(context.Request.HttpMethod == "GET" && context.Request.QueryString.Count > 1)
+                                {
+                                    parameters = context.Request.QueryString[1];
+                                }
+
+                                var function = context.Request.Url.Segments[2];
+                                var p = function.IndexOf('?');
+                                if (p > 0) function.Substring(0, p);
+
+                                if (!string.IsNullOrEmpty(this.currentComPort))
+                                {
+                                    result = this.ppcJson.Call("PP_TookCandle", 
+                                        new JObject { { "pbPort", this.currentComPort } }.ToString());
+                                    string dwResult = (string)JObject.Parse(result)["dwResult"];
+                                    WriteEntry("Opening port ... " + result);
+                                    if (dwResult != null && int.Parse(dwResult) == 0)
+                                    {
+                                        WriteEntry("Port opened");
+                                    }
+                                }
+
+                                WriteEntry("Calling function -> " + function + " with " + parameters);
+                                result = this.ppcJson.Call(function, parameters);
+                                WriteEntry(function + ": " + result);
+
+                                if (function == "PPC_OpenSerial")
+                                {
+                                    string dwResult = (string)JObject.Parse(result)["dwResult"];
+                                    if (dwResult != null && int.Parse(dwResult) == 0)
+                                    {
+                                        this.currentComPort = (string)JObject.Parse(parameters)["pbPort"];
+                                        WriteEntry("Port: " + this.currentComPort);
+                                    }
+                                }
+                                else if(function == "PPC_CloseSerial")
+                                {
+                                    string dwResult = (string)JObject.Parse(result)["dwResult"];
+                                    if (dwResult != null && int.Parse(dwResult) == 0)
+                                    {
+                                        this.currentComPort = null;
+                                        WriteEntry("Port: " + this.currentComPort);
+                                    }
+                                }
+                                else
+                                {
+                                    this.ppcJson.Call("PP_PutCandle", "");
+                                    WriteEntry("PP_PutCandle: " + this.currentComPort);
+                                }
+
+                            }
+                        }
+                        else
+                        {
+                            context.Response.ContentType = "application/json";
+                            result = "{\"error\": \"Invalid Request\"}";
+                        }
                     
-                    using (var writer = new System.IO.StreamWriter(context.Response.OutputStream))
-                    {
-                        if (!string.IsNullOrEmpty(jsonPCallbackParameter) && IsValidCallbackName(jsonPCallbackParameter))
+                        using (var writer = new System.IO.StreamWriter(context.Response.OutputStream))
                         {
-                            context.Response.ContentType = "application/javascript";
-                            context.Response.Headers["X-Content-Type-Options"] = "nosniff";
-                            result = string.Format("{0}({1});",
-                                jsonPCallbackParameter, result);
-                        }
+                            if (!string.IsNullOrEmpty(jsonPCallbackParameter) && IsValidCallbackName(jsonPCallbackParameter))
+                            {
+                                context.Response.ContentType = "application/javascript";
+                                context.Response.Headers["X-Content-Type-Options"] = "nosniff";
+                                result = string.Format("{0}({1});",
+                                    jsonPCallbackParameter, result);
+                            }
                                                
-                        WriteEntry("responding: " + result);
-                        writer.Write(result);
+                            WriteEntry("responding: " + result);
+                            writer.Write(result);
+                        }
+                    }
+                    catch(Exception e)
+                    {
+                        WriteEntry("Error: " + e.Message);
+                        context.Response.Abort();
                     }
                 }
             }

@@ -61,6 +61,13 @@ namespace Cyvinix.PPC.Tests
         }
 
         [Fact]
+        public void ARequestWhoseHandlingFailsLeavesTheHostAnswering()
+        {
+            Assert.Empty(Post("PPC_OpenSerial", "{\"pbPort\":\"COM3\""));
+            Assert.Equal("{\"dwResult\":0}", Post("PPC_AliveTest", "{}"));
+        }
+
+        [Fact]
         public void JsonpGetWrapsTheAnswerInTheCallback()
         {
             Assert.Equal("cb({\"dwResult\":0,\"sMessage\":\"Timeout\"});", Get("PPC_Error_Message_Debug?callback=cb&p={\"dwResult\":4}"));
