@@ -15,7 +15,7 @@ namespace Cyvinix.PPC.HttpLocalAPI
     {
         public string URL => this.listeningPrefix;
 
-        private string listeningPrefix = @"http://+:{0}/PPCAPI/";
+        private string listeningPrefix = @"http://localhost:{0}/PPCAPI/";
 
         private string currentComPort;
 
@@ -43,6 +43,7 @@ namespace Cyvinix.PPC.HttpLocalAPI
 
             this.listeningPrefix = string.Format(this.listeningPrefix, port);
             this.host.Prefixes.Add(this.listeningPrefix);
+            this.host.Prefixes.Add(string.Format(@"http://127.0.0.1:{0}/PPCAPI/", port));
 
             this.ppcJson = new Interface();
 

@@ -61,6 +61,12 @@ namespace Cyvinix.PPC.Tests
         }
 
         [Fact]
+        public void AnotherAddressOfThisMachineIsNotServed()
+        {
+            Assert.Throws<WebException>(() => new WebClient().DownloadString(server.Root.Replace("127.0.0.1", "127.0.0.2") + "help"));
+        }
+
+        [Fact]
         public void ARequestWhoseHandlingFailsLeavesTheHostAnswering()
         {
             Assert.Empty(Post("PPC_OpenSerial", "{\"pbPort\":\"COM3\""));
