@@ -120,9 +120,9 @@ namespace Cyvinix.PPC.HttpLocalAPI
                             using (var reader = new System.IO.StreamReader(context.Request.InputStream))
                             {
                                 var parameters = reader.ReadToEnd();
-                                if(context.Request.HttpMethod == "GET" && context.Request.QueryString.Count > 1)
+                                if(context.Request.HttpMethod == "GET" && context.Request.QueryString.Count > (jsonPCallbackParameter == null ? 0 : 1))
                                 {
-                                    parameters = context.Request.QueryString[1];
+                                    parameters = context.Request.QueryString[context.Request.QueryString.GetKey(0) == "callback" ? 1 : 0];
                                 }
 
                                 var function = context.Request.Url.Segments[2];
