@@ -89,19 +89,14 @@ namespace Cyvinix.PPC.Json
         {
             get
             {
-                // functions and functionA are built but not read further in this getter.
-                List<string> functions = new List<string>(calls.Keys);
-                string[] functionA = functions.ToArray();
                 List<CallDescription> descriptions = new List<CallDescription>();
 
                 List<Type> classes = new List<Type>();
                 // Starts with every type in the assembly that holds Ppc_Json. Each parameter class
                 // matched below is removed, so whatever remains is reported as unmatched. That
                 // includes Ppc_Json itself and any other non-parameter type in that assembly.
-                classes.AddRange(Assembly.GetAssembly(new Ppc_Json().GetType()).GetTypes());
+                classes.AddRange(Assembly.GetAssembly(typeof(Ppc_Json)).GetTypes());
 
-                // Ppc_Json is instantiated only to obtain its Type. It therefore needs a public
-                // parameterless constructor, and a new instance is made on each pass.
                 foreach (string function in ppc.FunctionList)
                 {
                     Dictionary<string, string> dict = new Dictionary<string, string>();
@@ -109,7 +104,7 @@ namespace Cyvinix.PPC.Json
                     // Ppc_Json, then "_", then the function name. For function "FindPort" the
                     // lookup is for "<Ppc_Json full name>_FindPort". Type.GetType with an
                     // unqualified name searches only the calling assembly and mscorlib.
-                    Type @class = Type.GetType(new Ppc_Json().GetType().FullName+"_"+function);
+                    Type @class = Type.GetType(typeof(Ppc_Json).FullName+"_"+function);
                     // No matching class means the operation takes no parameters as far as this
                     // listing is concerned.
                     if (@class != null)
