@@ -127,7 +127,7 @@ namespace Cyvinix.PPC.HttpLocalAPI
 
                                 var function = context.Request.Url.Segments[2];
                                 var p = function.IndexOf('?');
-                                if (p > 0) function.Substring(0, p);
+                                if (p > 0) function = function.Substring(0, p);
 
                                 if (!string.IsNullOrEmpty(this.currentComPort))
                                 {
