@@ -43,7 +43,7 @@ namespace Cyvinix.PPC.HttpLocalAPI
 
             this.listeningPrefix = string.Format(this.listeningPrefix, port);
             this.host.Prefixes.Add(this.listeningPrefix);
-            this.host.Prefixes.Add(string.Format(@"http://127.0.0.1:{0}/PPCAPI/", port));
+            this.host.Prefixes.Add(this.listeningPrefix.Replace("localhost", "127.0.0.1"));
 
             this.ppcJson = new Interface();
 
